@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+
+namespace BriteNo
+{
+    public partial class HorizMeter : UserControl
+    {
+        
+        public HorizMeter()
+        {
+            // Loads the layout defined in the matching XAML.
+            InitializeComponent();
+        }
+        
+    }
+}
