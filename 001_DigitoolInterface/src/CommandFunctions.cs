@@ -3,14 +3,14 @@ namespace DigitoolInterface
   using System;
   using System.Text;
 
-  public class CommandFunctions
+  public static class CommandFunctions
   {
     /// <summary>
     /// Binary numeric commands print as five space separated groups of four hex digits, each group
     /// showing the low byte first. For example a channel of 0x0102 prints as "0201" on a little
     /// endian machine. Every other command is its ASCII buffer with surrounding whitespace trimmed.
     /// </summary>
-    public static String asString( IDigitoolCommand cmd )
+    public static String asString( this IDigitoolCommand cmd )
     {
       if ( cmd is DigitoolIndexedNumericCommand )
       {

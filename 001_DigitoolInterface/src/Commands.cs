@@ -56,5 +56,7 @@ namespace DigitoolInterface
         /// </summary>
         string StringValue { get; set; } }
 
+    public interface IStringCommand : IDigitoolCommand, IStringValue { }
+
     
 }

@@ -8,7 +8,7 @@ using System.Security;
 using System.Windows.Threading;
 using System.Windows;
 using System.Threading;
-using BelvaZa.EnumerableExtensions;
+using TomUtils;
 using System.IO;
 
 namespace DigitoolInterface
@@ -210,7 +210,7 @@ namespace DigitoolInterface
                         try
                         {
                             unit.opState = unit.getOpState();
-                            if (unit.opState == DigitoolOpState.WARMED_UP)
+                            if (unit.opState == DigitoolOpState.Normal)
                                 unit.readState();
                             Digitools.Add(unit);
                         }
@@ -301,7 +301,7 @@ namespace DigitoolInterface
                     ActiveUnit = na;
                     ActiveUnit.Active = true;
                     // State and version are read only from a warmed-up unit.
-                    if (ActiveUnit.opState == DigitoolOpState.WARMED_UP)
+                    if (ActiveUnit.opState == DigitoolOpState.Normal)
                     {
                         ActiveUnit.readState();
                         SetVersion(ActiveUnit);

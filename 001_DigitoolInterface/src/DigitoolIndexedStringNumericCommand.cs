@@ -129,7 +129,7 @@ namespace DigitoolInterface
     {
       convertToBuffer = defaultAsBuffer;
     }
-    public DigitoolIndexedStringNumericCommand( string str, int channel, int value )
+    public DigitoolIndexedStringNumericCommand( string str, int channel, int value = 0 )
     {
       commandName = str;
       index = channel;

@@ -21,9 +21,9 @@ namespace DigitoolInterface
       try
       {
         string responseIpc = Encoding.ASCII.GetString( buffer, 0, buffer.Length );
-        // Space is not a separator here, so text containing spaces survives. Because of that,
-        // split[1] in a space separated response is not a bare number.
-        var split = responseIpc.Split( new[] { '\0', '%' } );
+        // The text ends at the first '\0' or '%', and only the first two spaces separate, so text
+        // containing spaces survives.
+        var split = responseIpc.Split( new[] { '\0', '%' } )[0].Split( new[] { ' ' }, 3 );
         commandName = split[0];
         index = Int32.Parse( split[1] );
         StringValue = split[2];

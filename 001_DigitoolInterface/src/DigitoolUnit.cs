@@ -3,14 +3,14 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
-using BelvaZa;
+using TomUtils;
 
 namespace DigitoolInterface
 {
     /// <summary>
     /// This class represents single device
     /// </summary>
-    public class DigitoolUnit : LanroraPropertyChangedBase
+    public class DigitoolUnit : TomsPropertyChangedBase
     {
         public static Array Types = Enum.GetValues(typeof(UnitType));
         
@@ -166,7 +166,7 @@ namespace DigitoolInterface
         {
 
             // Cancelling leaves the active unit unchanged.
-            if (BelvaZa.MessageBox.Show("Switch active unit?", "Confirmation required",MessageBoxButton.OKCancel) != MessageBoxResult.OK) return;
+            if (MessageBox.Show("Switch active unit?", "Confirmation required",MessageBoxButton.OKCancel) != MessageBoxResult.OK) return;
             manager.SetActive(this);
         }
 
@@ -191,7 +191,7 @@ namespace DigitoolInterface
         public DigitoolUnit(DigitoolHardwareManager manager, uint index, uint pid)
         {
             // The command is enabled only while this unit is not active.
-            SwitchtoUnitCommand = new BelvaZa.LanroraDelegateCommand(SwitchToMe, () => {return !Active;});
+            SwitchtoUnitCommand = new TomsDelegateCommand(SwitchToMe, () => {return !Active;});
             FirmwareUpdateInProcess = false;
             this.manager = manager;
             Index = index;
@@ -244,12 +244,12 @@ namespace DigitoolInterface
             // keep idCode 0x16, so they accept only 0x16 images.
             if ((buffer[0] != 0x16) && (buffer[0] != 0x32))
             {                    
-                BelvaZa.MessageBox.Show("Selected file is not a valid firmware image", "Digitool Info", MessageBoxButton.OK);                    
+                MessageBox.Show("Selected file is not a valid firmware image", "Digitool Info", MessageBoxButton.OK);                    
                 return false;
             }
             if (buffer[0] != idCode)
             {
-                BelvaZa.MessageBox.Show("Selected file is not a valid firmware image", "Digitool Info", MessageBoxButton.OK);                    
+                MessageBox.Show("Selected file is not a valid firmware image", "Digitool Info", MessageBoxButton.OK);                    
                 return false;
             }
             // The buffer needs at least four bytes here. "1.2" is used as it is, with no digit
@@ -259,7 +259,7 @@ namespace DigitoolInterface
             {
                 if (!isAsciiNumber(buffer[1]) || !isAsciiNumber(buffer[2]) || !isAsciiNumber(buffer[3]))
                 {
-                    BelvaZa.MessageBox.Show("Selected file is not a valid firmware image", "Digitool Info", MessageBoxButton.OK);                    
+                    MessageBox.Show("Selected file is not a valid firmware image", "Digitool Info", MessageBoxButton.OK);                    
                     return false;
                 }
                 else fwver = fwver.Substring(0,1) + "." + fwver.Substring(1,2);
@@ -267,7 +267,7 @@ namespace DigitoolInterface
            
             // Cancelling returns true, as a sent image does; false is only for a wrong state or a
             // rejected file.
-            if (BelvaZa.MessageBox.Show("Version of selected firmware image is " + fwver + "\n\nDo you wish to proceed with the update?", "Digitool Info", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+            if (MessageBox.Show("Version of selected firmware image is " + fwver + "\n\nDo you wish to proceed with the update?", "Digitool Info", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                 return true;
 
             Name = Type + ":Updating firmware...";

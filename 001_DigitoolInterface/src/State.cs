@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
-using BelvaZa;
+using TomUtils;
 
 namespace DigitoolInterface
 {
