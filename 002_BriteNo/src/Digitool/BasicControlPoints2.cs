@@ -304,5 +304,13 @@ namespace BriteNo.Digitool
       this.PropertyChanged += handler;
       this.PropertyChanged += new PropertyChangedEventHandler(ValueHandler);
     }
+
+    /// <summary>
+    /// Fixed hardware values for on and off; order is the start value.
+    /// </summary>
+    public boolean_ControlPoint(IDigitoolCommand cmd, PropertyChangedEventHandler handler, ushort trueval = 1, ushort falseval = 0, double order = 0, Func<double, string> dispDel = null)
+      : this(cmd, handler, () => trueval, () => falseval, order, dispDel)
+    {
+    }
   }
 }
