@@ -61,7 +61,7 @@ namespace BriteNo.Digitool
         /// One fine step in microseconds; 48 fine steps cover about 998us, just under one coarse
         /// millisecond.
         /// </summary>
-        double factor = 1996d / 96d;
+        internal double factor = 1996d / 96d;
         double _value = 0;
         public double Value
         {

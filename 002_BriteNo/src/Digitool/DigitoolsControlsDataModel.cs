@@ -33,6 +33,7 @@ namespace BriteNo.Digitool
             manager.DeviceAddRemove += DeviceAddRemove;
             manager.SecurityChanged += value => ID.CheckLock(value);
             manager.UnlockEvent += value => ID.Locked = false;
+            manager.StateChanged += unit => ApplyState(unit.state);
         }
 
         /// <summary>
@@ -202,8 +203,155 @@ namespace BriteNo.Digitool
             var unit = manager.ActiveUnit;
             ConnectedtoUnit = unit != null;
             if (unit != null)
+            {
                 NumChannels = unit.NumChannels;
+                // The manager reads the state of a unit in normal operation only.
+                if (unit.opState == DigitoolOpState.Normal)
+                    ApplyState(unit.state);
+            }
             OnPropertyChanged("ActiveUnit");
+        }
+
+        /// <summary>
+        /// Sets a control as an update from the unit sets it, so nothing is sent back. The value is
+        /// the control's real one (a boolean's is 0 or 1).
+        /// </summary>
+        static void FromUnit(IControlPoint control, double realValue)
+        {
+            var point = (StandardControlPoint)control;
+            point.UpdateFromHW(point.RealWorld2Hardware(realValue));
+        }
+
+        static void TextFromUnit(StringControlPoint control, string text)
+        {
+            control.ShouldNotify = false;
+            control.ValueString = text.Split('\0')[0];
+            control.ShouldNotify = true;
+        }
+
+        /// <summary>
+        /// Shows the unit's settings. Two-dimensional arrays are [output, input], as the matrix
+        /// commands are built; 8.8 values go to their controls as they are sent.
+        /// </summary>
+        void ApplyState(DigitoolState state)
+        {
+            var channels = Channels;
+            for (int i = 0; i < channels.Count; i++)
+            {
+                var channel = channels[i];
+                TextFromUnit(channel.InputLabel, state.inputNames[i]);
+                TextFromUnit(channel.OutputLabel, state.outputNames[i]);
+                FromUnit(channel.InputTrim, state.inputHardware[i].sensitivity);
+                FromUnit(channel.InputPolarity, state.inputHardware[i].polarity);
+                FromUnit(channel.PhantomPower, state.inputHardware[i].phantom_pw);
+                FromUnit(channel.SourceSelect, state.inputHardware[i].source);
+                FromUnit(channel.OutputPolarity, state.outputHardware[i].polarity);
+                FromUnit(channel.MaxLevel, state.outputHardware[i].level);
+                FromUnit(channel.LevelToMatrix, state.inputlevelsMatrix[i].level);
+                FromUnit(channel.LevelFromMatrix, state.outputlevelsMatrix[i].level);
+                FromUnit(channel.InputToMatrix, state.inputMutes[i]);
+                FromUnit(channel.OutputToMatrix, state.outputMutes[i]);
+
+                for (int input = 0; input < channels.Count; input++)
+                {
+                    var element = channel.MatrixElements[input];
+                    FromUnit(element.levelControl, state.matrixGains[i, input]);
+                    FromUnit(element.muteControl, state.matrixPoints[i, input]);
+                    element.Muted = state.xPointMutes[i, input] != 0;
+                }
+
+                var inputFilters = channel.InputProcessing.OfType<FilterUnit>().ToList();
+                for (int band = 0; band < inputFilters.Count; band++)
+                    FilterFromUnit(inputFilters[band], state.inputFilters[band, i]);
+                var outputFilters = channel.OutputProcessing.OfType<FilterUnit>().ToList();
+                for (int band = 0; band < outputFilters.Count; band++)
+                    FilterFromUnit(outputFilters[band], state.outputFilters[band, i]);
+
+                // Gate: threshold, attenuation, attack, release, hold; the mode last, as a mode
+                // of 0 shows the gate bypassed.
+                var gate = state.inputGates[i];
+                var gateControls = channel.Gate.ContinuousControls;
+                FromUnit(gateControls[0], gate.threshold);
+                FromUnit(gateControls[1], gate.attenuation);
+                FromUnit(gateControls[2], gate.attack);
+                FromUnit(gateControls[3], gate.release);
+                FromUnit(gateControls[4], gate.hold);
+                FromUnit(channel.Gate.Bypass, gate.bypass);
+                ((StandardControlPoint)channel.Gate.Controls[0]).UpdateFromHW(gate.mode);
+
+                CompressorFromUnit(channel.InComp, state.inputComps[i]);
+                CompressorFromUnit(channel.OutComp, state.outputComps[i]);
+                DelayFromUnit(channel.InputProcessing.OfType<DelayUnit>().First(), state.inputDelays[i]);
+                DelayFromUnit(channel.OutputProcessing.OfType<DelayUnit>().First(), state.outputDelays[i]);
+
+                // Crossover: HPF Freq, then LPF Freq.
+                var crossover = state.outputCrossovers[i];
+                FromUnit(channel.Crossover.LPF_Type, crossover.AlignLow);
+                FromUnit(channel.Crossover.ContinuousControls[1], crossover.LoCornFreq);
+                FromUnit(channel.Crossover.HPF_Type, crossover.AlignHigh);
+                FromUnit(channel.Crossover.ContinuousControls[0], crossover.HiCornFreq);
+                FromUnit(channel.Crossover.Bypass, crossover.bypass);
+            }
+
+            for (int bus = 0; bus < state.priorityMutes.Length; bus++)
+            {
+                var mute = state.priorityMutes[bus];
+                PriorityMutes.CommandUpdate(new DigitoolIndexedNumericCommand() { channel = mute.master, func = 4, subfunc = (ushort)(15 + 2 * bus) });
+                for (int i = 0; i < channels.Count; i++)
+                    FromUnit(channels[i].PMSlave[bus], (mute.slaves >> i) & 1);
+            }
+
+            TextFromUnit(ID.Name, state.unitIDSettings.UnitName);
+            TextFromUnit(ID.TCPIP, state.unitIDSettings.TcpIp);
+            TextFromUnit(ID.Subnet, state.unitIDSettings.Subnet);
+            TextFromUnit(ID.Gateway, state.unitIDSettings.Gateway);
+            FromUnit(ID.DHCP, state.unitIDSettings.DHCP);
+            FromUnit(ID.Security, state.security.Lock);
+            TextFromUnit(ID.Password, state.security.pass);
+
+            for (int k = 0; k < state.loadPresetNames.Length; k++)
+            {
+                TextFromUnit(Presets.Names[k], state.loadPresetNames[k]);
+                FromUnit(Presets.SCEnas[k], (state.presetMask >> k) & 1);
+            }
+        }
+
+        /// <summary>
+        /// Controls: type first; continuous gain, frequency, bandwidth.
+        /// </summary>
+        static void FilterFromUnit(FilterUnit unit, DigitoolState.Filter filter)
+        {
+            FromUnit(unit.Controls[0], filter.type);
+            ((StandardControlPoint)unit.ContinuousControls[0]).UpdateFromHW((ushort)filter.gain);
+            FromUnit(unit.ContinuousControls[1], filter.frequency);
+            FromUnit(unit.ContinuousControls[2], filter.bw);
+            FromUnit(unit.Bypass, filter.bypass);
+        }
+
+        /// <summary>
+        /// Continuous controls: threshold, ratio, gain, attack, release.
+        /// </summary>
+        static void CompressorFromUnit(CompressorUnit unit, DigitoolState.Compressor compressor)
+        {
+            var controls = unit.ContinuousControls;
+            ((StandardControlPoint)controls[0]).UpdateFromHW((ushort)compressor.threshold);
+            FromUnit(controls[1], compressor.ratio);
+            ((StandardControlPoint)controls[2]).UpdateFromHW((ushort)compressor.gain);
+            FromUnit(controls[3], compressor.attack);
+            FromUnit(controls[4], compressor.release);
+            FromUnit(unit.Bypass, compressor.bypass);
+        }
+
+        /// <summary>
+        /// The time goes to the coarse control in whole ms and to the fine one in steps of the
+        /// unit's factor (us); continuous controls: fine, coarse.
+        /// </summary>
+        static void DelayFromUnit(DelayUnit unit, DigitoolState.Delay delay)
+        {
+            double ms = Math.Floor(delay.time);
+            FromUnit(unit.ContinuousControls[1], ms);
+            FromUnit(unit.ContinuousControls[0], Math.Round((delay.time - ms) * 1000 / unit.factor));
+            FromUnit(unit.Bypass, delay.bypass);
         }
     }
 }
