@@ -120,6 +120,11 @@ namespace BriteNo.Digitool
             }
         }
 
+        void Paste_Click(object sender, RoutedEventArgs e)
+        {
+            ((sender as Button).Tag as CopyPasteClass).Paste();
+        }
+
         void w_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Swallows Tab and Space so they do not move focus or trigger controls inside the tool
