@@ -59,7 +59,7 @@ namespace BriteNo.Digitool
         }
 
         /// <summary>
-        /// Made after the model is registered with IoC, which their constructors ask for it.
+        /// Made after the model is registered with IoC: their constructors look it up there.
         /// </summary>
         public void MakeSubModels()
         {
