@@ -20,11 +20,17 @@ namespace BriteNo
         }
 
         /// <summary>
-        /// SendFirmware checks the unit's state and the image, and asks the user itself.
+        /// A unit not ready for firmware is refused before the file is chosen; SendFirmware checks
+        /// the image and asks the user itself.
         /// </summary>
         void Firmware_Click(object sender, RoutedEventArgs e)
         {
             var unit = (sender as Button).DataContext as DigitoolUnit;
+            if (unit.opState != DigitoolOpState.ReadyForFirmware)
+            {
+                MessageBox.Show("The unit is not ready for firmware.", "Digitool Info", MessageBoxButton.OK);
+                return;
+            }
             var dialog = new Microsoft.Win32.OpenFileDialog();
             if (dialog.ShowDialog() == true)
                 unit.SendFirmware(File.ReadAllBytes(dialog.FileName));

@@ -31,6 +31,7 @@ namespace BriteNo.Digitool
             manager.CommandUpdateFromUnit += CommandUpdateFromUnit;
             manager.metersChanged += MetersChanged;
             manager.DeviceAddRemove += DeviceAddRemove;
+            manager.DeviceOpStateChanged += DeviceOpStateChanged;
             manager.SecurityChanged += value => ID.CheckLock(value);
             manager.UnlockEvent += value => ID.Locked = false;
             manager.StateChanged += unit => ApplyState(unit.state);
@@ -79,11 +80,6 @@ namespace BriteNo.Digitool
         public ObservableCollection<DigitoolUnit> Digitools
         {
             get { return manager.Digitools; }
-        }
-
-        public DigitoolUnit ActiveUnit
-        {
-            get { return manager.ActiveUnit; }
         }
 
         /// <summary>
@@ -209,7 +205,18 @@ namespace BriteNo.Digitool
                 if (unit.opState == DigitoolOpState.Normal)
                     ApplyState(unit.state);
             }
-            OnPropertyChanged("ActiveUnit");
+        }
+
+        /// <summary>
+        /// Raised on the manager's worker thread when a unit's op state changes: an active unit
+        /// that has warmed up is read there and shown on the UI thread.
+        /// </summary>
+        void DeviceOpStateChanged(DigitoolUnit unit)
+        {
+            if (unit != manager.ActiveUnit || unit.opState != DigitoolOpState.Normal)
+                return;
+            unit.readState();
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => DeviceAddRemove(manager.Digitools.Count)));
         }
 
         /// <summary>
@@ -235,6 +242,9 @@ namespace BriteNo.Digitool
         /// </summary>
         void ApplyState(DigitoolState state)
         {
+            // Linked channels copy each other's values and send them, so links go first, as
+            // before a preset load.
+            ClearChannelLinks();
             var channels = Channels;
             for (int i = 0; i < channels.Count; i++)
             {
@@ -306,8 +316,10 @@ namespace BriteNo.Digitool
             TextFromUnit(ID.Subnet, state.unitIDSettings.Subnet);
             TextFromUnit(ID.Gateway, state.unitIDSettings.Gateway);
             FromUnit(ID.DHCP, state.unitIDSettings.DHCP);
-            FromUnit(ID.Security, state.security.Lock);
+            // The password first: its change lights Confirm, which the lock then withdraws.
             TextFromUnit(ID.Password, state.security.pass);
+            FromUnit(ID.Security, state.security.Lock);
+            ID.CheckLock(state.security.Lock);
 
             for (int k = 0; k < state.loadPresetNames.Length; k++)
             {
