@@ -47,7 +47,19 @@ namespace Tests
 
             var lockCommand = DigitoolCommandParser.Parse(Record("LOCK%"));
             Assert.IsType<DigitoolSingleStringCommand>(lockCommand);
-            Assert.StartsWith("LOCK%", lockCommand.asString());
+            Assert.Equal("LOCK%", lockCommand.asString());
+            Assert.True(lockCommand.Matches(new DigitoolSingleStringCommand("LOCK")));
+        }
+
+        [Fact]
+        public void DualStringNumberAndTextStayTogether()
+        {
+            var dhcp = new DigitoolDualStringCommand("DHCP", "1");
+            dhcp.Value = 0;
+            Assert.Equal("DHCP 0%", dhcp.asString());
+
+            var security = DigitoolCommandParser.Parse(Record("SECURITY 2%"));
+            Assert.Equal(2, security.ReturnCopy().Value);
         }
 
         [Fact]

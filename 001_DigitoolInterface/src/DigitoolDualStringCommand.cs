@@ -129,6 +129,8 @@ namespace DigitoolInterface
     {
       CommandName = commandName;
       this.StringValue = StringValue;
+      // A numeric text is the stored number too, so a later Value change rewrites it.
+      int.TryParse( StringValue, out _value );
     }
 
     /// <summary>
@@ -138,7 +140,7 @@ namespace DigitoolInterface
     public void CopyFrom( IDigitoolCommand arg )
     {
       DigitoolDualStringCommand obj = ( arg as DigitoolDualStringCommand );
-      // _value is not copied, so a copy reads Value as 0 until it is set or parsed.
+      _value = obj._value;
       StringValue = obj.StringValue;
       CommandName = obj.CommandName;
     }

@@ -27,6 +27,7 @@ namespace DigitoolInterface
         private Thread thread;
         private DigitoolUnit newActiveUnit;
         private bool bFailed;
+        private int deviceCount;
 
         private readonly object CommandQueueLockObject = new object();
         private Queue<IDigitoolCommand> commandQueue = new Queue<IDigitoolCommand>();
@@ -169,9 +170,11 @@ namespace DigitoolInterface
                     newCount = NativeMethods.GetNumDevices();
                 }
                 // A change in device count rebuilds the whole unit list and drops every queued
-                // command, because the queued commands belong to the old unit set.
-                if (newCount != Digitools.Count)
+                // command, because the queued commands belong to the old unit set. The count is
+                // kept apart from the list, which leaves out units whose state cannot be read.
+                if (newCount != deviceCount)
                 {
+                    deviceCount = newCount;
                     Digitools.Clear();
                     lock (CommandQueueLockObject)
                     {
@@ -292,10 +295,9 @@ namespace DigitoolInterface
             }
             if (na != null)
             {
-                if (ActiveUnit !=null) 
+                if (ActiveUnit !=null && ActiveUnit != na) 
                     ActiveUnit.Active = false;
-                // Choosing the unit that is already active has no further effect, except that its
-                // Active flag is cleared by the line above.
+                // Choosing the unit that is already active has no further effect.
                 if (ActiveUnit != na)
                 {
                     ActiveUnit = na;
@@ -424,10 +426,12 @@ namespace DigitoolInterface
                     switch (heading[0])
                     {
                         case "SECURITY":
-                            Application.Current.Dispatcher.BeginInvoke(new Action(() => SecurityChanged(command.Value)));
+                            if (SecurityChanged != null && Application.Current != null)
+                                Application.Current.Dispatcher.BeginInvoke(new Action(() => SecurityChanged(command.Value)));
                             break;
                         case "UNLOCK":
-                            UnlockEvent(command.Value);
+                            if (UnlockEvent != null)
+                                UnlockEvent(command.Value);
                             break;
                         case "VE":
                             ActiveUnit.FWString = heading[1];

@@ -12,7 +12,7 @@ namespace DigitoolInterface
   {
     #region Command Fields
     private string commandName;
-    public string StringValue { get; set; }
+    public string StringValue { get { return commandName; } set { commandName = value; } }
 
     public int index { get; private set; }
 

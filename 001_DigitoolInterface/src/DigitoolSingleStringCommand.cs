@@ -17,9 +17,8 @@ namespace DigitoolInterface
     {
       try
       {
-        // The raw decoded text is kept with no trimming or splitting. Any '%' or '\0' bytes from
-        // the device stay in StringValue.
-        StringValue = Encoding.ASCII.GetString( buffer, 0, buffer.Length );
+        // The text ends at the first '%' or '\0', so the terminator and padding are not kept.
+        StringValue = Encoding.ASCII.GetString( buffer, 0, buffer.Length ).Split( new[] { '\0', '%' } )[0];
       }
       catch
       {
