@@ -159,8 +159,8 @@ namespace BriteNo
 
 		/// <summary>
 		/// Sums every filter's dB magnitude and degree phase per pixel column and maps them to
-		/// screen Y. Throws if no filter was added, since sizes.First() needs at least one entry;
-		/// every list must hold Width points or the indexer fails.
+		/// screen Y. With no filter the curves are empty; every list must hold Width points or the
+		/// indexer fails.
 		/// </summary>
 		private void SumResponses()
 		{
@@ -169,7 +169,7 @@ namespace BriteNo
 			// The result of this check is discarded, so lists of unequal length are not rejected
 			// here.
 			sizes.All(size => size == sizes.First());
-			var count = sizes.First();
+			var count = sizes.FirstOrDefault();
 			_magPoints = new PointCollection();
 			_phasePoints = new PointCollection();
 			var magTotal = new double[count];

@@ -93,9 +93,7 @@ namespace BriteNo
 					// to -12.
 					for (var i = 0; i < 9; i++)
 					{
-						// Steps are floored for the labels only, so 1.5 dB/step labels as 1 while
-						// the curves use 1.5.
-						dbLabels[i] = (offset * Math.Floor(_dbStep)).ToString();
+						dbLabels[i] = (offset * _dbStep).ToString();
 						offset--;
 					}
 					OnPropertyChanged ("dbLabels");
@@ -130,7 +128,7 @@ namespace BriteNo
 			get { int offset = defaultdbOffset;
 				for (var i = 0; i < 9; i++)
 				{
-					_dbLabels[i] = ((offset)*Math.Floor(_dbStep)).ToString();
+					_dbLabels[i] = ((offset)*_dbStep).ToString();
 					offset--;
 				}
 

@@ -189,11 +189,11 @@ namespace BriteNo.Digitool
                 var equalityTest = value && model.ConnectedtoUnit;
                 if (_locked != equalityTest)
                 {
-                    // Any change of Locked while security is not Off also requests password
-                    // editing, still subject to the connection gate.
+                    // Any change of Locked while security is not Off sets password editing to
+                    // unlocked, still subject to the connection gate.
                     if (_security.Value != 0)
                     {
-                        CanEditPassword = true;
+                        CanEditPassword = !equalityTest;
                     }
                     _locked = equalityTest;
                     

@@ -91,9 +91,10 @@ namespace BriteNo.Digitool
             {
                 OnPropertyChanged("Slaves");
                 OnPropertyChanged("Channels");
-                // Rebinds the master to the channel with the same index in the current list. A
-                // different instance passes the setter's check and resends the command.
-                Master = Channels.First(x => x.ChannelIndex == _master.ChannelIndex);
+                // Rebinds the master to the channel with the same index in the current list, or to
+                // its first channel when the list is too short. A different instance passes the
+                // setter's check and resends the command.
+                Master = Channels.FirstOrDefault(x => x.ChannelIndex == _master.ChannelIndex) ?? Channels.First();
             }
         }
         public PriorityMuteBusClass()

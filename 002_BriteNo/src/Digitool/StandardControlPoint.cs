@@ -72,9 +72,9 @@ namespace BriteNo.Digitool
           try
           {
             string substr = value;
-            // Strips unit suffixes such as "Hz", "dB" or "oct" so the number can be parsed; a
+            // Strips unit suffixes such as "Hz", "dB", "dBu" or "oct" so the number can be parsed; a
             // trailing k or K then scales by 1000, so "2.5kHz" gives 2500.
-            substr = substr.TrimEnd(new char[] { 'h', 'H', 'z', 'Z', 'D', 'd', 'B', 'b', 'o', 'c', 't' });
+            substr = substr.TrimEnd(new char[] { 'h', 'H', 'z', 'Z', 'D', 'd', 'B', 'b', 'o', 'c', 't', 'u' });
             
             double expo = 1.0;
             if (substr.EndsWith("k") || substr.EndsWith("K"))

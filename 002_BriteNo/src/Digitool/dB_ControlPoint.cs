@@ -22,8 +22,8 @@ namespace BriteNo.Digitool
       double mult = 1.0 / _step_dB;
 
       // The cast truncates toward zero, so with a step of 0.5, -3.7 becomes -3.5 and 3.7 becomes
-      // 3.5.
-      int i = (int)(_dbValue / _step_dB);
+      // 3.5. Rounding first keeps a step that the arithmetic lands a hair short of.
+      int i = (int)Math.Round(_dbValue / _step_dB, 9);
 
       _dbValue = ((double)i) / mult;
 
