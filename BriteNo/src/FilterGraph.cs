@@ -70,8 +70,8 @@ namespace BriteNo
 
 		public FilterCurve()
 		{
-			this.maxLogHz = Math.Log10(20000.0);
-			this.minLogHz = Math.Log10(20.0);
+			this.maxLogHz = Math.Log10(maxHz);
+			this.minLogHz = Math.Log10(minHz);
 			this.logRange = this.maxLogHz - this.minLogHz;
 		}
 
@@ -185,12 +185,12 @@ namespace BriteNo
 
 				// Eight steps span the full plot height. At 3 dB/step, 24 dB covers Height, so a 3
 				// dB boost rises Height/8.
-				var _dbStep = this.dbStep * 8;
+				var dbSpan = this.dbStep * 8;
 				// GraphOffset is in steps from the top: 4 of 8 puts 0 dB at mid-height.
-				var _dbOffset = (double)(defaultdbOffset / 8.0);
+				var offsetFraction = defaultdbOffset / 8.0;
 
-				var point = -mag / _dbStep * Height;
-				point += Height * _dbOffset;
+				var point = -mag / dbSpan * Height;
+				point += Height * offsetFraction;
 				_magPoints.Add(new Point(index, point));
 
 				// Maps +180 degrees to the top and -180 to the bottom, with 0 at mid-height.
@@ -236,12 +236,12 @@ namespace BriteNo
 			public static Coeffs Butterworth12_HighPass(double sin_omega_c, double cos_omega_c)
 			{
 				Coeffs coeffs = new Coeffs();
-				// 1/sqrt(2) is the Butterworth Q, so num is sin(w0)/(2Q), the usual alpha.
-				double num = sin_omega_c / (2.0 * (1.0 / Math.Sqrt(2.0)));
-				double num2 = 1.0 + num;
-				coeffs.a1 = -(2.0 * cos_omega_c) / num2;
-				coeffs.a2 = (1.0 - num) / num2;
-				coeffs.b1 = -(1.0 + cos_omega_c) / num2;
+				// 1/sqrt(2) is the Butterworth Q, so alpha is sin(w0)/(2Q).
+				double alpha = sin_omega_c / (2.0 * (1.0 / Math.Sqrt(2.0)));
+				double norm = 1.0 + alpha;
+				coeffs.a1 = -(2.0 * cos_omega_c) / norm;
+				coeffs.a2 = (1.0 - alpha) / norm;
+				coeffs.b1 = -(1.0 + cos_omega_c) / norm;
 				// A high-pass numerator: b0 = b2 = (1+cos)/2/norm and b1 = -(1+cos)/norm.
 				coeffs.b0 = -coeffs.b1 / 2.0;
 				coeffs.b2 = coeffs.b0;
@@ -254,20 +254,20 @@ namespace BriteNo
 			public static Coeffs Butterworth6_HighPass(double sin_omega_c, double cos_omega_c)
 			{
 				Coeffs coeffs = new Coeffs();
-				double num = sin_omega_c + cos_omega_c + 1.0;
-				coeffs.a1 = (sin_omega_c - cos_omega_c - 1.0) / num;
-				coeffs.b0 = (1.0 + cos_omega_c) / num;
-				coeffs.b1 = -(1.0 + cos_omega_c) / num;
+				double norm = sin_omega_c + cos_omega_c + 1.0;
+				coeffs.a1 = (sin_omega_c - cos_omega_c - 1.0) / norm;
+				coeffs.b0 = (1.0 + cos_omega_c) / norm;
+				coeffs.b1 = -(1.0 + cos_omega_c) / norm;
 				return coeffs;
 			}
 			public static Coeffs Butterworth12_LowPass(double sin_omega_c, double cos_omega_c)
 			{
 				Coeffs coeffs = new Coeffs();
-				double num = sin_omega_c / (2.0 * (1.0 / Math.Sqrt(2.0)));
-				double num2 = 1.0 + num;
-				coeffs.a1 = -(2.0 * cos_omega_c) / num2;
-				coeffs.a2 = (1.0 - num) / num2;
-				coeffs.b1 = (1.0 - cos_omega_c) / num2;
+				double alpha = sin_omega_c / (2.0 * (1.0 / Math.Sqrt(2.0)));
+				double norm = 1.0 + alpha;
+				coeffs.a1 = -(2.0 * cos_omega_c) / norm;
+				coeffs.a2 = (1.0 - alpha) / norm;
+				coeffs.b1 = (1.0 - cos_omega_c) / norm;
 				coeffs.b0 = coeffs.b1 / 2.0;
 				coeffs.b2 = coeffs.b0;
 				return coeffs;
@@ -275,10 +275,10 @@ namespace BriteNo
 			public static Coeffs Butterworth6_LowPass(double sin_omega_c, double cos_omega_c)
 			{
 				Coeffs coeffs = new Coeffs();
-				double num = sin_omega_c + cos_omega_c + 1.0;
-				coeffs.a1 = (sin_omega_c - cos_omega_c - 1.0) / num;
-				coeffs.b0 = sin_omega_c / num;
-				coeffs.b1 = sin_omega_c / num;
+				double norm = sin_omega_c + cos_omega_c + 1.0;
+				coeffs.a1 = (sin_omega_c - cos_omega_c - 1.0) / norm;
+				coeffs.b0 = sin_omega_c / norm;
+				coeffs.b1 = sin_omega_c / norm;
 				return coeffs;
 			}
 			public static Coeffs ButterworthHigher_LowPass(double sin_omega_c, double cos_omega_c, double orderindex, double i)
@@ -286,12 +286,12 @@ namespace BriteNo
 				Coeffs coeffs = new Coeffs();
 				// The pole angle for section i of an order-n cascade is pi/n*(i+0.5). Order 3 with
 				// i=0 gives pi/6, so Q = 1/(2 sin(pi/6)) = 1.
-				double num = 3.1415926535897931 / orderindex * (i + 0.5);
-				double num2 = sin_omega_c / (2.0 * (1.0 / (2.0 * Math.Sin(num))));
-				double num3 = 1.0 + num2;
-				coeffs.a1 = -(2.0 * cos_omega_c) / num3;
-				coeffs.a2 = (1.0 - num2) / num3;
-				coeffs.b1 = (1.0 - cos_omega_c) / num3;
+				double poleAngle = Math.PI / orderindex * (i + 0.5);
+				double alpha = sin_omega_c / (2.0 * (1.0 / (2.0 * Math.Sin(poleAngle))));
+				double norm = 1.0 + alpha;
+				coeffs.a1 = -(2.0 * cos_omega_c) / norm;
+				coeffs.a2 = (1.0 - alpha) / norm;
+				coeffs.b1 = (1.0 - cos_omega_c) / norm;
 				coeffs.b0 = coeffs.b1 / 2.0;
 				coeffs.b2 = coeffs.b0;
 				return coeffs;
@@ -299,84 +299,80 @@ namespace BriteNo
 			public static Coeffs ButterworthHigher_HiPass(double sin_omega_c, double cos_omega_c, double orderindex, double i)
 			{
 				Coeffs coeffs = new Coeffs();
-				double num = 3.1415926535897931 / orderindex * (i + 0.5);
-				double num2 = sin_omega_c / (2.0 * (1.0 / (2.0 * Math.Sin(num))));
-				double num3 = 1.0 + num2;
-				coeffs.a1 = -(2.0 * cos_omega_c) / num3;
-				coeffs.a2 = (1.0 - num2) / num3;
-				coeffs.b1 = -(1.0 + cos_omega_c) / num3;
+				double poleAngle = Math.PI / orderindex * (i + 0.5);
+				double alpha = sin_omega_c / (2.0 * (1.0 / (2.0 * Math.Sin(poleAngle))));
+				double norm = 1.0 + alpha;
+				coeffs.a1 = -(2.0 * cos_omega_c) / norm;
+				coeffs.a2 = (1.0 - alpha) / norm;
+				coeffs.b1 = -(1.0 + cos_omega_c) / norm;
 				coeffs.b0 = -coeffs.b1 / 2.0;
 				coeffs.b2 = coeffs.b0;
 				return coeffs;
 			}
 			public static Coeffs Bessel12_LowPass(double warp, double q, double f)
 			{
-				// 1/48000, the sample period. These coefficients assume a 48 kHz rate.
-				double c = 2.0833333333333332E-05;
-				double num = f * warp;
-				double num2 = 2.0 * Math.Tan(3.1415926535897931 * num * c);
+				// These coefficients assume a 48 kHz rate.
+				double samplePeriod = 1.0 / 48000.0;
+				double corner = f * warp;
+				double k = 2.0 * Math.Tan(Math.PI * corner * samplePeriod);
 				// Bilinear form with K = 2 tan(pi f warp T). The coefficients are normalised by 4
 				// + 2K/Q + K^2.
-				double num3 = 2.0 * num2 / q;
-				double num4 = Math.Pow(num2, 2.0);
+				double twoKOverQ = 2.0 * k / q;
+				double kSquared = Math.Pow(k, 2.0);
 				return new Coeffs
 				{
 					a0 = 1.0,
-					a1 = -1.0 * (8.0 - 2.0 * num4) / (4.0 + num3 + num4),
-					a2 = -1.0 * (-4.0 + num3 - num4) / (4.0 + num3 + num4),
-					b0 = num4 / (4.0 + num3 + num4),
-					b1 = 2.0 * num4 / (4.0 + num3 + num4),
-					b2 = num4 / (4.0 + num3 + num4)
+					a1 = -1.0 * (8.0 - 2.0 * kSquared) / (4.0 + twoKOverQ + kSquared),
+					a2 = -1.0 * (-4.0 + twoKOverQ - kSquared) / (4.0 + twoKOverQ + kSquared),
+					b0 = kSquared / (4.0 + twoKOverQ + kSquared),
+					b1 = 2.0 * kSquared / (4.0 + twoKOverQ + kSquared),
+					b2 = kSquared / (4.0 + twoKOverQ + kSquared)
 				};
 			}
 			public static Coeffs Bessel12_HighPass(double warp, double q, double f)
 			{
-				double c = 2.0833333333333332E-05;
-				double num = f * warp;
-				double num2 = 2.0 * Math.Tan(3.1415926535897931 * num * c);
-				double num3 = 2.0 * num2 / q;
-				double num4 = Math.Pow(num2, 2.0);
+				double samplePeriod = 1.0 / 48000.0;
+				double corner = f * warp;
+				double k = 2.0 * Math.Tan(Math.PI * corner * samplePeriod);
+				double twoKOverQ = 2.0 * k / q;
+				double kSquared = Math.Pow(k, 2.0);
 				return new Coeffs
 				{
 					a0 = 1.0,
-					a1 = -1.0 * (8.0 - 2.0 * num4) / (4.0 + num3 + num4),
-					a2 = -1.0 * (-4.0 + num3 - num4) / (4.0 + num3 + num4),
-					b0 = 4.0 / (4.0 + num3 + num4),
-					b1 = -8.0 / (4.0 + num3 + num4),
-					b2 = 4.0 / (4.0 + num3 + num4)
+					a1 = -1.0 * (8.0 - 2.0 * kSquared) / (4.0 + twoKOverQ + kSquared),
+					a2 = -1.0 * (-4.0 + twoKOverQ - kSquared) / (4.0 + twoKOverQ + kSquared),
+					b0 = 4.0 / (4.0 + twoKOverQ + kSquared),
+					b1 = -8.0 / (4.0 + twoKOverQ + kSquared),
+					b2 = 4.0 / (4.0 + twoKOverQ + kSquared)
 				};
 			}
 			public static Coeffs Bessel6_LowPass(double warp, double q, double f)
 			{
-				double c = 2.0833333333333332E-05;
-				double num = f * warp;
-				double num2 = 2.0 * Math.Tan(3.1415926535897931 * num * c);
-				double num3 = 2.0 * num2 / q;
-				Math.Pow(num2, 2.0);
+				double samplePeriod = 1.0 / 48000.0;
+				double corner = f * warp;
+				double k = 2.0 * Math.Tan(Math.PI * corner * samplePeriod);
 				return new Coeffs
 				{
 					a0 = 1.0,
-					a1 = -1.0 * (2.0 - num2) / (2.0 + num2),
+					a1 = -1.0 * (2.0 - k) / (2.0 + k),
 					a2 = 0.0,
-					b0 = num2 / (2.0 + num2),
-					b1 = num2 / (2.0 + num2),
+					b0 = k / (2.0 + k),
+					b1 = k / (2.0 + k),
 					b2 = 0.0
 				};
 			}
 			public static Coeffs Bessel6_HighPass(double warp, double q, double f)
 			{
-				double c = 2.0833333333333332E-05;
-				double num = f * warp;
-				double num2 = 2.0 * Math.Tan(3.1415926535897931 * num * c);
-				double num3 = 2.0 * num2 / q;
-				Math.Pow(num2, 2.0);
+				double samplePeriod = 1.0 / 48000.0;
+				double corner = f * warp;
+				double k = 2.0 * Math.Tan(Math.PI * corner * samplePeriod);
 				return new Coeffs
 				{
 					a0 = 1.0,
-					a1 = -1.0 * (2.0 - num2) / (2.0 + num2),
+					a1 = -1.0 * (2.0 - k) / (2.0 + k),
 					a2 = 0.0,
-					b0 = 2.0 / (2.0 + num2),
-					b1 = -2.0 / (2.0 + num2),
+					b0 = 2.0 / (2.0 + k),
+					b1 = -2.0 / (2.0 + k),
 					b2 = 0.0
 				};
 			}
@@ -392,17 +388,16 @@ namespace BriteNo
 		/// </summary>
 		private static Complex ResponseAt(double inFrequency, Coeffs coeffs)
 		{
-			double num = Math.Sin(inFrequency);
-			double num2 = Math.Cos(inFrequency);
-			double num3 = Math.Sin(2.0 * inFrequency);
-			double num4 = Math.Cos(2.0 * inFrequency);
-			Complex rhs = new Complex(num2, -num);
-			Complex rhs2 = new Complex(num4, -num3);
-			Complex complex = coeffs.b0 + coeffs.b1 * rhs + coeffs.b2 * rhs2;
-			Complex complex2 = new Complex(1.0, 0.0) + coeffs.a1 * rhs + coeffs.a2 * rhs2;
-			var ret = complex / complex2;
+			double sinW = Math.Sin(inFrequency);
+			double cosW = Math.Cos(inFrequency);
+			double sin2W = Math.Sin(2.0 * inFrequency);
+			double cos2W = Math.Cos(2.0 * inFrequency);
+			Complex zInverse = new Complex(cosW, -sinW);
+			Complex zInverse2 = new Complex(cos2W, -sin2W);
+			Complex numerator = coeffs.b0 + coeffs.b1 * zInverse + coeffs.b2 * zInverse2;
+			Complex denominator = new Complex(1.0, 0.0) + coeffs.a1 * zInverse + coeffs.a2 * zInverse2;
 
-			return ret;
+			return numerator / denominator;
 		}
 		private IEnumerable<Coeffs> GetCoeffs(IFilterDevice filter)
 		{
@@ -436,9 +431,9 @@ namespace BriteNo
 				// Fixed rate with a fixed 18 kHz corner for the horn section. Only the zero moves
 				// with Freq.
 				var rate = 48000;
-				var hornFinner = (1.0 / (double)rate);
-				var warp = 2 * Math.Tan(Math.PI * freq * hornFinner);
-				var q2 = 2 * Math.PI * 18000.0 * hornFinner;
+				var samplePeriod = (1.0 / rate);
+				var warp = 2 * Math.Tan(Math.PI * freq * samplePeriod);
+				var q2 = 2 * Math.PI * 18000.0 * samplePeriod;
 
 				coeffs.a0 = 1;
 				coeffs.a1 = -1.0 * (2.0 - q2) / (2.0 + q2);
@@ -721,7 +716,7 @@ namespace BriteNo
 		}
 		public static double phase(Complex response)
 		{
-			return response.Phase * 180.0 / 3.1415926535897931;
+			return response.Phase * 180.0 / Math.PI;
 		}
 
 		private void UpdateResponse(IFilterDevice unit)

@@ -43,8 +43,8 @@ namespace BriteNo
 
 		public FilterGraphViewModel(IEnumerable<Channel> channels, bool isInput)
 		{
-			maxLogHz = Math.Log10(20000);
-			minLogHz = Math.Log10(20.0);
+			maxLogHz = Math.Log10(FilterCurve.maxHz);
+			minLogHz = Math.Log10(FilterCurve.minHz);
 			logRange = maxLogHz - minLogHz;
 
 			Curves = new ObservableCollection<FilterCurve>();
@@ -78,8 +78,7 @@ namespace BriteNo
 
 		public string dbStepString {
 			get {
-				var label = _dbStep.ToString () + "dB/step";
-				return label;
+				return _dbStep.ToString () + "dB/step";
 			}
 
 		}
