@@ -133,7 +133,7 @@ namespace DigitoolInterface
 
             // All eight bytes must match one of the cases exactly, so any other byte makes the
             // state Invalid.
-            string str = System.Text.Encoding.ASCII.GetString(opStateBuf, 0, (int)8);
+            string str = System.Text.Encoding.ASCII.GetString(opStateBuf, 0, 8);
             switch (str)
             {
                 case "NORMAL00":

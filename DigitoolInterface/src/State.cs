@@ -683,11 +683,11 @@ namespace DigitoolInterface
         /// </summary>
         UInt32 firstNibble(byte input)
         {
-            return (UInt32)(input & (UInt16)0xF);
+            return (UInt32)(input & 0xF);
         }
         UInt32 secondNibble(byte input)
         {
-            return (UInt32)((input & (UInt16)0xF0) >> 4);
+            return (UInt32)((input & 0xF0) >> 4);
         }
 
         //4bits/0-15 per input meter
@@ -728,7 +728,7 @@ namespace DigitoolInterface
             {
                 // Stores the masked bit, not 0 or 1, so channel 3 reads as 8 when its gate is
                 // active; only zero versus non-zero is meaningful.
-                _bank.gateStatus[i] = (UInt32)(inputBuffer[34] & gateBit);
+                _bank.gateStatus[i] = inputBuffer[34] & gateBit;
                 gateBit <<= 1;
             }
 
@@ -764,8 +764,8 @@ namespace DigitoolInterface
                 {
                     outputLevels[i] = banks[0].outputLevels[i];
                     inputLevels[i] = banks[0].inputLevels[i];
-                    inputCompLevels[i] = (UInt32)banks[0].inputCompLevels[i];
-                    outputCompLevels[i] = (UInt32)banks[0].outputCompLevels[i];
+                    inputCompLevels[i] = banks[0].inputCompLevels[i];
+                    outputCompLevels[i] = banks[0].outputCompLevels[i];
                     gateStatus[i] = banks[0].gateStatus[i];
                 }
             }
@@ -789,8 +789,8 @@ namespace DigitoolInterface
                 {
                     outputLevels[i+8] = banks[1].outputLevels[i];
                     inputLevels[i+8] = banks[1].inputLevels[i];
-                    inputCompLevels[i+8] = (UInt32)banks[1].inputCompLevels[i];
-                    outputCompLevels[i+8] = (UInt32)banks[1].outputCompLevels[i];
+                    inputCompLevels[i+8] = banks[1].inputCompLevels[i];
+                    outputCompLevels[i+8] = banks[1].outputCompLevels[i];
                     gateStatus[i+8] = banks[1].gateStatus[i];
                 }
 

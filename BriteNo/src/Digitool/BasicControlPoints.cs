@@ -22,7 +22,7 @@ namespace BriteNo.Digitool
       double mult = 1.0 / step ;
       int i = Convert.ToInt32(realval / step);
 
-      realval = ((double)i) / mult;
+      realval = i / mult;
 
 
       return realval;
@@ -257,7 +257,7 @@ namespace BriteNo.Digitool
       this.max = max;
       this.min = min;
 
-      _value = ControlValFromRealWorld((double)defaultVal);
+      _value = ControlValFromRealWorld(defaultVal);
       _stringValue = stringDelegate(RealWorldFromControlVal(_value));
       this.PropertyChanged += handler;
     }

@@ -56,7 +56,6 @@ namespace BriteNo.Digitool
             if (e.PropertyName != "Value")
                 return;
             var cp = sender as IControlPoint;
-            var c = cp.Command;
             foreach (var mycp in ControlPointsInput)
             {
                 if (mycp.Command != null && mycp.Command.MatchesIgnoreValueAndChannel(cp.Command) && mycp.GetType() == cp.GetType())
@@ -77,7 +76,6 @@ namespace BriteNo.Digitool
             if (e.PropertyName != "Value")
                 return;
             var cp = sender as IControlPoint;
-            var c = cp.Command;
             foreach (var mycp in ControlPointsOutput)
             {
                 if (mycp.Command != null && mycp.Command.MatchesIgnoreValueAndChannel(cp.Command))

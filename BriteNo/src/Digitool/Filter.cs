@@ -37,7 +37,7 @@ namespace BriteNo.Digitool
                 // The selector index picks an element whose command value is added to the first
                 // type of this shoulder's family, so the order of FilterTypes must match the
                 // element order.
-                return (FilterTypes)(_firstType + _typePoint.enum_elements[(int)_typePoint.Value].command_value);
+                return (_firstType + _typePoint.enum_elements[(int)_typePoint.Value].command_value);
             } 
         }
         

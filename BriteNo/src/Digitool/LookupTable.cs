@@ -84,9 +84,9 @@ namespace BriteNo.Digitool
                 double range = (table[foundAbove] - table[foundBelow]);
                 // Guards against repeated table entries, which would otherwise divide by zero.
                 double amountWithin = range == 0 ? 0 : (realValue - table[foundBelow]) / range;
-                return ((double)(foundBelow + amountWithin) / (double)(table.Length - 1));
+                return ((foundBelow + amountWithin) / (table.Length - 1));
             }
-            return ((double)foundClosestAt / (double)(table.Length - 1));
+            return ((double)foundClosestAt / (table.Length - 1));
         }
     }
 }

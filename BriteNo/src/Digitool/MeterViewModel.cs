@@ -37,7 +37,7 @@ namespace BriteNo.Digitool
             lastNibble = nibble;
             // Height is the unlit part covering the meter from the top: nibble 6 with MaxHeight 40
             // gives a lit height of 16 and a mask of 25.
-            double height = (double)MaxHeight * (nibble / 15.0);
+            double height = MaxHeight * (nibble / 15.0);
             Height = MaxHeight - height + 1;
             OtherVal = height;
             OnPropertyChanged("Height");

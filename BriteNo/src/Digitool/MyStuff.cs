@@ -25,12 +25,12 @@ namespace BriteNo.Digitool
 		{
 			// Scales by 256 and rounds, so 1.5 becomes 384 (0x0180). The cast wraps negatives,
 			// matching the signed read in Fixed88ToDouble.
-			return (UInt16)Math.Round(input * (float)(1 << 8), 0);
+			return (UInt16)Math.Round(input * (1 << 8), 0);
 		}
 
 		public static UInt16 DoubleToFixed88(double input)
 		{
-			return (UInt16)Math.Round(input * (double)(1 << 8), 0);
+			return (UInt16)Math.Round(input * (1 << 8), 0);
 		}
 
 		public static double Fixed88ToDouble(UInt16 input)
@@ -38,7 +38,7 @@ namespace BriteNo.Digitool
 			// Reinterpreting as signed makes values 0x8000 and above negative, so 0xFF00 gives
 			// -1.0 and 0x0180 gives 1.5.
 			short i = (short)input;
-			return (double)i / (double)(1 << 8);
+			return (double)i / (1 << 8);
 		}
 	}
 

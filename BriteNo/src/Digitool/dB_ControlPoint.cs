@@ -25,7 +25,7 @@ namespace BriteNo.Digitool
       // 3.5. Rounding first keeps a step that the arithmetic lands a hair short of.
       int i = (int)Math.Round(_dbValue / _step_dB, 9);
 
-      _dbValue = ((double)i) / mult;
+      _dbValue = i / mult;
 
       return _dbValue;
     }
@@ -36,7 +36,7 @@ namespace BriteNo.Digitool
 
       int i = (int)(realVal / _step_dB);
 
-      realVal = ((double)i) / mult;
+      realVal = i / mult;
 
 
       double val = (realVal - min) / Math.Abs(max - min);

@@ -22,7 +22,7 @@ namespace BriteNo.Digitool
       double vat = realValue / _step;
       int i = Convert.ToInt32(vat);
 
-      realValue = ((double)i) / mult;
+      realValue = i / mult;
 
       return realValue;
     }
