@@ -106,7 +106,7 @@ namespace BriteNo.Digitool
                 _loads.Add(new PresetAction("LOADP " + i.ToString()));
                 _saves.Add(new PresetAction("SAVEP " + i.ToString()));
 
-                boolean_ControlPoint scena = new boolean_ControlPoint((IDigitoolCommand)new DigitoolIndexedStringNumericCommand("PSERIAL", i, 0), controlChangeHandler,1,0,0,null);
+                boolean_ControlPoint scena = new boolean_ControlPoint(new DigitoolIndexedStringNumericCommand("PSERIAL", i, 0), controlChangeHandler,1,0,0,null);
                 scena.Name = "" + i;
                 _scenas.Add(scena);
                 controls.Add(scena);
@@ -166,10 +166,10 @@ namespace BriteNo.Digitool
             set{
                 // While disconnected, any request resolves to false. A notification is raised only
                 // when the stored value changes.
-                var equalityTest = value && model.ConnectedtoUnit;
-                if (_canEditPassword != equalityTest)
+                var gatedValue = value && model.ConnectedtoUnit;
+                if (_canEditPassword != gatedValue)
                 {
-                    _canEditPassword = equalityTest;
+                    _canEditPassword = gatedValue;
                     OnPropertyChanged("CanEditPassword");
                 }
             }
@@ -186,16 +186,16 @@ namespace BriteNo.Digitool
             {
                 // Locking is also gated on the connection, so a disconnected unit never shows as
                 // locked.
-                var equalityTest = value && model.ConnectedtoUnit;
-                if (_locked != equalityTest)
+                var gatedValue = value && model.ConnectedtoUnit;
+                if (_locked != gatedValue)
                 {
                     // Any change of Locked while security is not Off sets password editing to
                     // unlocked, still subject to the connection gate.
                     if (_security.Value != 0)
                     {
-                        CanEditPassword = !equalityTest;
+                        CanEditPassword = !gatedValue;
                     }
-                    _locked = equalityTest;
+                    _locked = gatedValue;
                     
                     // Entering the locked state withdraws a pending confirm.
                     if (_locked)
@@ -302,10 +302,10 @@ namespace BriteNo.Digitool
             // flags.
             private set
             {
-                var equalityTest = value && model.ConnectedtoUnit;
-                if (_canConfirm != equalityTest)
+                var gatedValue = value && model.ConnectedtoUnit;
+                if (_canConfirm != gatedValue)
                 {
-                    _canConfirm = equalityTest;
+                    _canConfirm = gatedValue;
                     OnPropertyChanged("CanConfirm");
                 }
             }
